@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class gameloadingend : MonoBehaviour {
+
+
+
+	public void GameLoadingEnd () {
+		uiroot.Instance.transform.FindChild("loadingpanel/Title").GetComponent<UITexture>().mainTexture = gamemanager.Instance.currentCover;
+		uiroot.Instance.transform.FindChild("loadingpanel/Title").gameObject.SetActive(true);
+		uiroot.Instance.transform.FindChild("CoverFlow").gameObject.SetActive(false);
+		
+		foreach (Texture2D texture2d in gamemanager.Instance.texturelist.Values) {
+			if(texture2d != gamemanager.Instance.currentCover && texture2d != gamemanager.Instance.nofiletexture) {
+				Destroy (texture2d);
+			}
+		}
+
+		gamemanager.Instance.startgame ();
+	}
+}
