@@ -15,6 +15,8 @@ public class gameloadingend : MonoBehaviour {
 			}
 		}
 
+		gamemanager.Instance.gameplayoption["wave"] = uiroot.Instance.transform.FindChild("panel/buttons/LeftBottom/gameoption/Wave").GetComponent<UIToggle>().value;
+		gamemanager.Instance.gameplayoption["random"] = uiroot.Instance.transform.FindChild("panel/buttons/LeftBottom/gameoption/Random").GetComponent<UIToggle>().value;
 		gamemanager.Instance.startgame ();
 	}
 }

@@ -288,7 +288,7 @@ public class noteblock
             {
                 if (m_y - (float)turm <= 0)
                 {
-                    if(gamemanager.Instance.bgaoption == gamemanager.GameOption.BGA.on)
+                    if(gamemanager.Instance.bgaoption == gamemanager.BgaOption.BGA)
                     {
                         testmovie.Instance.settexture(m_action);
                     }
