@@ -25,7 +25,7 @@ public class preloaddata {
 	public bool preview = false;
 	public string previewfilename;
 	public string filedata;
-	public float fade = 0;
+	public float fade = 3;
 	public float prevplaytime = 0;
 
 	/// <summary>
@@ -295,6 +295,7 @@ public class preloaddata {
 	private void reload()
 	{
 		m_time = 0;
+		fade = 3;
 		char[] savechar1 = {' '};
 		char[] savechar2 = {':','#','\n'};
 		char[] savechar3 = {'\n'};
