@@ -239,7 +239,10 @@ public class JobTests
     public void PlayJudgesKeysScoresCombosAndChangesSpeed()
     {
         using Game g = new Game();
-        g.Chart("songA", "a.bme", "#BPM 240\n#WAV01 kick.wav\n#WAV02 snare.wav\n#WAV03 bgm.wav", "#00101:03\n#00111:01000200\n#00116:01000000");
+        g.Chart("songA", "a.bme", "#BPM 240\n#WAV01 kick.wav\n#WAV02 snare.wav\n#WAV03 bgm.wav\n#BMP01 a.png\n#BMP02 b.png",
+            "#00101:03\n#00111:01000200\n#00116:01000000\n#00104:0001\n#00203:78");
+        g.Blank("songA", "a.png", 10);
+        g.Blank("songA", "b.png", 10);
         g.Blank("songA", "kick.wav", 100);
         g.Blank("songA", "snare.wav", 200);
         g.Blank("songA", "bgm.wav", 300);
@@ -247,6 +250,8 @@ public class JobTests
         g.StartChart();
         g.Frames(1);
         Assert.Equal("x1", g.Text("gamemode/LeftTop/lefttopimg/speed"));
+        Material screen = Program.Find("bga/screen").GetComponent<MeshRenderer>().material;
+        Assert.Equal("a.png", screen.mainTexture.name);
         GameObject note = Engine.roots.First(r => r.name == "12");
         Assert.NotNull(note.GetComponent<Sprite>());
         Assert.NotNull(Engine.roots.FirstOrDefault(r => r.GetComponent<barobject>() != null));
@@ -265,6 +270,7 @@ public class JobTests
         Assert.Equal("GOOD", g.Text("gamemode/center/judge"));
         Assert.Equal("440", g.Text("gamemode/LeftTop/score"));
         Assert.Equal(3, gameprocess.Instance.maxcombo);
+        Assert.Equal("b.png", screen.mainTexture.name);
 
         g.Run("down UpArrow", "wait 0.0333", "up UpArrow");
         Assert.Equal("x1.5", g.Text("gamemode/LeftTop/lefttopimg/speed"));
@@ -272,6 +278,9 @@ public class JobTests
         for (int i = 0; i < 3; i++) g.Run("down DownArrow", "wait 0.0333", "up DownArrow", "wait 0.0333");
         Assert.Equal(0.5f, gamemanager.Instance.speed);
         Assert.Equal(17.5f, gameprocess.Instance.m_barheight);
+        Assert.Equal(240f, gameprocess.Instance.m_loader.m_bpm);
+        g.Frames(0.5f);
+        Assert.Equal(120f, gameprocess.Instance.m_loader.m_bpm);
     }
 
     [Fact]
