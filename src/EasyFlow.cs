@@ -18,9 +18,9 @@ namespace NAsoft_EasyFlow
 		/// </summary>
 		public bool stopeed;
 		public string currentpath;
-		public List<string> m_files = new List<string>();
-		public List<GameObject> m_covers = new List<GameObject>();
-		public int m_selected;
+		List<string> m_files = new List<string>();
+		List<GameObject> m_covers = new List<GameObject>();
+		int m_selected;
 		int m_search;
 
 		private static EasyFlow msInstance = null;

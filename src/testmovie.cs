@@ -8,7 +8,7 @@ using System.IO;
 public class testmovie : MonoBehaviour {
 
 	public VideoDecoder decoder;
-	public List<Texture2D> m_textures = new List<Texture2D>();
+	List<Texture2D> m_textures = new List<Texture2D>();
 	Transform screen;
 
 	private static testmovie msInstance = null;

@@ -36,7 +36,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Space, Return, Escape, UpArrow, DownArrow, LeftArrow, RightArrow, LeftShift, RightShift,
+        None, UpArrow, DownArrow, LeftArrow, RightArrow, LeftShift,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
     }
 

@@ -134,7 +134,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform Find(string path) { return FindChild(path); }
     }
 
     public class Behaviour : Component
@@ -167,10 +166,6 @@ namespace UnityEngine
             if (!c.done) Engine.routines.Add(c);
             return c;
         }
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.routines.Where(r => r.owner == this)) c.done = true;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -179,7 +174,6 @@ namespace UnityEngine
     public class AsyncOperation
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1 : 0; } }
     }
 
     /// <summary>The player loop: scenes and prefabs that the host registers, frames, destroys and loads.</summary>
