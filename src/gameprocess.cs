@@ -107,8 +107,9 @@ public class gameprocess : MonoBehaviour {
 	public void OnRank(string text)
 	{
 		gamemanager.Instance.completed -= OnRank;
-		uiroot.Instance.transform.FindChild("gamemode/center/result").gameObject.SetActive(true);
-		label("gamemode/center/result").text = text;
+		UILabel result = label("gamemode/center/result");
+		result.gameObject.SetActive(true);
+		result.text = text;
 		m_result = true;
 	}
 

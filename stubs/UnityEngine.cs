@@ -160,7 +160,7 @@ namespace UnityEngine
         internal bool awoken, started, isenabled;
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            Coroutine c = new Coroutine { owner = this, frame = Time.frameCount };
+            Coroutine c = new Coroutine { owner = this };
             c.stack.Push(routine);
             Engine.Step(c);
             if (!c.done) Engine.routines.Add(c);

@@ -23,21 +23,8 @@ namespace UnityEngine
             this.url = url;
             if (url.StartsWith("jar:file://") || url.StartsWith("file://"))
             {
-                Read(() =>
-                {
-                    if (url.StartsWith("file://")) return File.ReadAllBytes(url.Substring(7));
-                    int bang = url.IndexOf("!/");
-                    using (ZipArchive zip = ZipFile.OpenRead(url.Substring(11, bang - 11)))
-                    {
-                        ZipArchiveEntry entry = zip.GetEntry(url.Substring(bang + 2));
-                        if (entry == null) throw new FileNotFoundException("no " + url.Substring(bang + 2) + " in the archive");
-                        using (MemoryStream copy = new MemoryStream())
-                        {
-                            entry.Open().CopyTo(copy);
-                            return copy.ToArray();
-                        }
-                    }
-                });
+                try { data = ReadLocal(url); }
+                catch (Exception e) { failure = e.Message; }
                 done = true;
                 return;
             }
@@ -54,10 +41,20 @@ namespace UnityEngine
             });
         }
 
-        void Read(Func<byte[]> read)
+        static byte[] ReadLocal(string url)
         {
-            try { data = read(); }
-            catch (Exception e) { failure = e.Message; }
+            if (url.StartsWith("file://")) return File.ReadAllBytes(url.Substring(7));
+            int bang = url.IndexOf("!/");
+            using (ZipArchive zip = ZipFile.OpenRead(url.Substring(11, bang - 11)))
+            {
+                ZipArchiveEntry entry = zip.GetEntry(url.Substring(bang + 2));
+                if (entry == null) throw new FileNotFoundException("no " + url.Substring(bang + 2) + " in the archive");
+                using (MemoryStream copy = new MemoryStream())
+                {
+                    entry.Open().CopyTo(copy);
+                    return copy.ToArray();
+                }
+            }
         }
 
         public bool isDone { get { return done; } }
