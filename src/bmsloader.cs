@@ -1139,7 +1139,7 @@ public class bmsloader
                         {
                             // Random draws a lane and swaps it with the current one. Drawing the
                             // current lane or one past the range moves it on by one and wraps to
-                            // 11. getchannelindex must find the drawn lane, or the index is -1.
+                            // 11. A drawn lane that the chart lacks simply takes the current one.
                             int randchannel = 11 + UnityEngine.Random.Range(0, 5);
                             if (randchannel > 14 || randchannel == tmpchobj.m_channel)
                             {
@@ -1149,7 +1149,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            if (getchannelindex(randchannel) >= 0)
+                            {
+                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            }
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
@@ -1175,7 +1178,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            if (getchannelindex(randchannel) >= 0)
+                            {
+                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            }
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
@@ -1200,7 +1206,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            if (getchannelindex(randchannel) >= 0)
+                            {
+                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            }
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
@@ -1225,7 +1234,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            if (getchannelindex(randchannel) >= 0)
+                            {
+                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                            }
                             m_channel[curch].m_channel = randchannel;
                         }
                     }

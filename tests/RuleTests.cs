@@ -14,9 +14,10 @@ public class RuleTests
     }
 
     /// <summary>Loads the chart into the gamemode scene and runs its first frame.</summary>
-    static bmsloader Play(Game g, string file)
+    static bmsloader Play(Game g, string file, bool random = false)
     {
         gamemanager m = Manager();
+        m.gameplayoption["random"] = random;
         m.bmsfilename = file;
         m.bmspath = Path.GetDirectoryName(file);
         g.Load("gamemode");
@@ -70,6 +71,20 @@ public class RuleTests
         barblock[] lane2 = loader.m_channel.Single(c => c.m_channel == 13).m_bar.ToArray();
         Assert.Same(lane2[1].m_note[0], lane2[0].m_note[3].nextnote);
         Assert.Equal(noteblock.Notetype.LONG_NOTE, lane2[0].m_note[3].m_type);
+    }
+
+    [Fact]
+    public void RandomLoadsAChartThatLacksADrawnLaneAndKeepsItsNotesInTheKeyLanes()
+    {
+        using Game g = new Game();
+        string file = g.Chart("s", "a.bme", "#BPM 120\n#WAV01 a.wav",
+            "#00111:01000000\n#00112:01000000\n#00113:01000000\n#00115:01000000\n#00116:01000000");
+        UnityEngine.Random.seed = 1;
+        bmsloader loader = Play(g, file, true);
+        int[] lanes = loader.m_channel.Select(c => c.m_channel).Where(c => c > 10).ToArray();
+        Assert.Equal(5, lanes.Distinct().Count());
+        Assert.All(lanes, c => Assert.InRange(c, 11, 16));
+        Assert.NotEmpty(loader.m_sounds);
     }
 
     [Fact]
