@@ -150,7 +150,7 @@ public static class Scenes
     static GameObject directory()
     {
         GameObject go = new GameObject("directory");
-        go.AddComponent<UIToggle>();
+        go.AddComponent<UIToggle>().group = 1;
         go.AddComponent<directorybutton>();
         label(go, "Label");
         return go;

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI widgets: labels, textures, inputs, toggles, scroll views, panels and the root,
-// as plain data; a click flips a toggle.
+// as plain data; a click flips a toggle, or turns on a toggle of a group and its siblings of that group off.
 using UnityEngine;
 
 public class UILabel : MonoBehaviour
@@ -20,7 +20,18 @@ public class UIInput : MonoBehaviour
 public class UIToggle : MonoBehaviour
 {
     public bool value;
-    void OnClick() { value = !value; }
+    public int group;
+    void OnClick()
+    {
+        if (group == 0) { value = !value; return; }
+        Transform parent = transform.parent;
+        for (int i = 0; i < parent.childCount; i++)
+        {
+            UIToggle other = parent.GetChild(i).GetComponent<UIToggle>();
+            if (other != null && other.group == group) other.value = false;
+        }
+        value = true;
+    }
 }
 
 public class UIScrollView : MonoBehaviour

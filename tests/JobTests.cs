@@ -138,6 +138,9 @@ public class JobTests
 
         int b = Directory.GetDirectories(g.data).Select(Path.GetFileName).ToList().IndexOf("songB");
         g.Run("click panel/Left/ScrollView/Grid/directory(Clone)[" + b + "]", "wait 0.3");
+        g.Run("click panel/Left/ScrollView/Grid/directory(Clone)[" + b + "]", "wait 0.3");
+        Transform grid = Program.Find("panel/Left/ScrollView/Grid").transform;
+        Assert.Equal(b, Enumerable.Range(0, grid.childCount).Single(i => grid.GetChild(i).GetComponent<UIToggle>().value));
         Assert.Equal(other, gamemanager.Instance.bmsfilename);
         Assert.Equal(g.data + "/songB", gamemanager.Instance.bmspath);
         Assert.Same(gamemanager.Instance.nofiletexture, gamemanager.Instance.currentCover);
