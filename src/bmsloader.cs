@@ -1149,9 +1149,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            if (getchannelindex(randchannel) >= 0)
+                            int randindex = getchannelindex(randchannel);
+                            if (randindex >= 0)
                             {
-                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                                m_channel[randindex].m_channel = tmpchobj.m_channel;
                             }
                             m_channel[curch].m_channel = randchannel;
                         }
@@ -1178,9 +1179,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            if (getchannelindex(randchannel) >= 0)
+                            int randindex = getchannelindex(randchannel);
+                            if (randindex >= 0)
                             {
-                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                                m_channel[randindex].m_channel = tmpchobj.m_channel;
                             }
                             m_channel[curch].m_channel = randchannel;
                         }
@@ -1206,9 +1208,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            if (getchannelindex(randchannel) >= 0)
+                            int randindex = getchannelindex(randchannel);
+                            if (randindex >= 0)
                             {
-                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                                m_channel[randindex].m_channel = tmpchobj.m_channel;
                             }
                             m_channel[curch].m_channel = randchannel;
                         }
@@ -1234,9 +1237,10 @@ public class bmsloader
                                     randchannel = 11;
                                 }
                             }
-                            if (getchannelindex(randchannel) >= 0)
+                            int randindex = getchannelindex(randchannel);
+                            if (randindex >= 0)
                             {
-                                m_channel[getchannelindex(randchannel)].m_channel = tmpchobj.m_channel;
+                                m_channel[randindex].m_channel = tmpchobj.m_channel;
                             }
                             m_channel[curch].m_channel = randchannel;
                         }
