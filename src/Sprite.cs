@@ -97,6 +97,7 @@ public class Sprite : MonoBehaviour
                     new Vector3(-_size.x / 2, -(_size.y / 2), 0),
                     new Vector3((_size.x / 2), -(_size.y / 2), 0)
                 };
+            mesh.RecalculateBounds();
 
             _prev_size = _size;
         }

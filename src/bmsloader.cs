@@ -236,7 +236,8 @@ public class bmsloader
         }
 
         // A long note that is already held or is an end cannot be struck again; a press on one
-        // cancels the hold and counts as MISS.
+        // cancels the hold and counts as MISS. A long-note start with an end, struck within the
+        // PERFECT window, starts the hold; any other start meets the windows below.
         if (m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_type == noteblock.Notetype.LONGMIDDLE_NOTE ||
             m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_type == noteblock.Notetype.LONGEND_NOTE)
         {
@@ -245,7 +246,9 @@ public class bmsloader
             m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_visible = false;
             return JUDGE.MISS;
         }
-        else if (m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_type == noteblock.Notetype.LONG_NOTE)
+        else if (m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_type == noteblock.Notetype.LONG_NOTE &&
+            m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].nextnote != null &&
+            neardistance <= gameprocess.Instance.m_barheight * 0.5f / 32)
         {
             m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_type = noteblock.Notetype.LONGMIDDLE_NOTE;
             m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].nextnote.m_type = noteblock.Notetype.LONGMIDDLE_NOTE;
@@ -422,7 +425,8 @@ public class bmsloader
         }
     }
     /// <summary>
-    /// Hides every LONG_NOTE from the given note to the end of the lane, not only the next one.
+    /// Hides the nearest long-note end at or after the given note: a LONGEND, or a LONGMIDDLE that
+    /// was an end until its start was struck.
     /// </summary>
     private void longnoteendnotvisible(int channelindex, int barindex, int noteindex)
     {
@@ -430,10 +434,12 @@ public class bmsloader
         {
             for (int j = noteindex; j < m_channel[channelindex].m_bar[i].m_note.Count; j++)
             {
-                if (m_channel[channelindex].m_bar[i].m_note[j].m_type == noteblock.Notetype.LONG_NOTE)
+                if (m_channel[channelindex].m_bar[i].m_note[j].m_type == noteblock.Notetype.LONGEND_NOTE ||
+                    m_channel[channelindex].m_bar[i].m_note[j].m_type == noteblock.Notetype.LONGMIDDLE_NOTE)
                 {
                     m_channel[channelindex].m_bar[i].m_note[j].m_visible = false;
                     m_channel[channelindex].m_bar[i].m_note[j].m_judgevisible = false;
+                    return;
                 }
             }
             // noteindex applies only to the first bar; later bars are scanned from their first
@@ -687,11 +693,11 @@ public class bmsloader
                     float targety= m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_y +
                         m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_longnoteindex * gameprocess.Instance.m_barheight / 16f;
                     float endy = m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].nextnote.m_y;
-                    // The hold reached its end, so the end note and every later LONG_NOTE in the
-                    // lane are hidden.
+                    // The hold reached its end, so the end note, the next one after the start, is
+                    // hidden.
                     if(targety>=endy)
                     {
-                        longnoteendnotvisible(findchannel, nearbarindex, nearnoteindex);
+                        longnoteendnotvisible(findchannel, nearbarindex, nearnoteindex + 1);
                         m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_judgevisible = false;
                         m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_visible = false;
                         gameprocess.Instance.destroynote(m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_note);
@@ -913,9 +919,9 @@ public class bmsloader
                 barblock barobj = new barblock();
                 barobj.m_index = bar;
                 barobj.m_visible = true;
-                // Each cell is two characters. Stopping at Length - 2 leaves out the last pair,
-                // which also covers a trailing '\r' left by the split on '\n'.
-                for (j = 0; j < tmpsplitarr[1].Length - 2; j += 2)
+                // Each cell is two characters. Stopping at Length - 1 takes every whole pair and
+                // leaves out a trailing '\r' left by the split on '\n'.
+                for (j = 0; j < tmpsplitarr[1].Length - 1; j += 2)
                 {
                     if (tmpsplitarr[1].Length <= j)
                     {
@@ -923,8 +929,9 @@ public class bmsloader
                     }
                     int notedata;
                     // On channel 3 the cell is a hex tempo. The note stores the tempo's index in
-                    // bpmlist, adding the tempo if it is new, so "78" is 120 bpm. This needs a
-                    // #BPM line first, since that line creates bpmlist.
+                    // bpmlist, adding the tempo if it is new, so "78" is 120 bpm; a "00" cell
+                    // stores tempo 0, which changes nothing. This needs a #BPM line first, since
+                    // that line creates bpmlist.
                     if (channel == 3)
                     {
                         string donddata = tmpsplitarr[1].Substring(j, 2);
@@ -983,7 +990,7 @@ public class bmsloader
                     }
                     bpmlist.Clear();
                     m_currentbpm = 0;
-                    bpmlist.Add(float.Parse(tmpsplitarr[1]));
+                    bpmlist.Add(float.Parse(tmpsplitarr[1], System.Globalization.CultureInfo.InvariantCulture));
                 }
                 if (tmpsplitarr[0].Length >= 6)
                 {
@@ -999,10 +1006,10 @@ public class bmsloader
 
                         if (!m_loadlist.ContainsKey(bindex))
                         {
-                            // Joining fields with spaces and cutting the last two characters drops
-                            // the trailing space and one more, e.g. a '\r' left at the line end.
-                            // The first definition of an index wins.
-                            m_loadlist.Add(bindex, wavpath.Substring(0, wavpath.Length - 2));
+                            // Joining fields with spaces leaves a trailing space, and a '\r' may be
+                            // left at the line end; both are trimmed. The first definition of an
+                            // index wins.
+                            m_loadlist.Add(bindex, wavpath.TrimEnd());
                         }
                     }
 
@@ -1014,7 +1021,7 @@ public class bmsloader
                             bmppath += tmpsplitarr[j];
                             bmppath += " ";
                         }
-                        string bmpfullpath = gamemanager.Instance.bmspath + "/" + bmppath.Substring(0, bmppath.Length - 2);
+                        string bmpfullpath = gamemanager.Instance.bmspath + "/" + bmppath.TrimEnd();
                         bgalist.Add(bmpfullpath);
                     }
                 }
@@ -1029,12 +1036,12 @@ public class bmsloader
             }
         }
         bool isimage = false;
-        // With several background files, isimage is never reset, so once one image is seen every
-        // later file is treated as an image.
+        // With several background files, isimage is reset for each, so images and a movie can mix.
         if (bgalist.Count > 1)
         {
             for (i = 0; i < bgalist.Count; i++)
             {
+                isimage = false;
                 if (bgalist[i].Length > 4)
                 {
                     string ext = bgalist[i].Substring(bgalist[i].Length - 4, 4);
@@ -1157,8 +1164,9 @@ public class bmsloader
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
-                    // Reseeding from the clock after each lane changes the next draw.
-                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f);
+                    // Reseeding from the clock and the lane after each lane changes the next draw,
+                    // even within the same millisecond.
+                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f) + tmpch;
                 }
             }
             else if (gamemanager.Instance.keytype == 0)
@@ -1187,7 +1195,7 @@ public class bmsloader
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
-                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f);
+                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f) + tmpch;
                 }
             }
             else if (gamemanager.Instance.keytype == gamemanager.KeyType.SevenKeys)
@@ -1216,7 +1224,7 @@ public class bmsloader
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
-                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f);
+                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f) + tmpch;
                 }
             }
             else if (gamemanager.Instance.keytype == gamemanager.KeyType.SevenKeys_Auto)
@@ -1245,7 +1253,7 @@ public class bmsloader
                             m_channel[curch].m_channel = randchannel;
                         }
                     }
-                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f);
+                    UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f) + tmpch;
                 }
             }
         }
@@ -1394,8 +1402,7 @@ public class bmsloader
         }
         int alivecount = 0;
         int curch;
-        // Removing a channel while iterating forward skips the channel that slides into its slot;
-        // that channel is handled on the next frame.
+        // A removed channel's slot is visited again, as the next channel slides into it.
         for (curch = 0; curch < m_channel.Count; curch++)
         {
             m_channel[curch].processnote(startpos);
@@ -1414,6 +1421,7 @@ public class bmsloader
             {
                 m_channel[curch].destroy();
                 m_channel.Remove(m_channel[curch]);
+                curch--;
             }
         }
         // The chart ends once no channel holds any bar; false tells the caller that play is over.

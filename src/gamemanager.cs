@@ -81,7 +81,7 @@ public class gamemanager : MonoBehaviour {
 			exinfo.format = FMOD.SOUND_FORMAT.PCMFLOAT;
 			
 			FMOD.Sound sound = null;
-			system.createSound(data, FMOD.MODE.OPENMEMORY | FMOD.MODE._2D | FMOD.MODE.LOOP_OFF, ref exinfo, ref sound);
+			ERRCHECK(system.createSound(data, FMOD.MODE.OPENMEMORY | FMOD.MODE._2D | FMOD.MODE.LOOP_OFF, ref exinfo, ref sound));
 			GC.Collect ();
 			return sound;
 		}
@@ -275,7 +275,8 @@ public class gamemanager : MonoBehaviour {
 	}
 	
 	void FixedUpdate() {
-		system.update();
+		if(system != null)
+			system.update();
 	}
 
 }

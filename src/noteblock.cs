@@ -97,8 +97,9 @@ public class noteblock
                 return;
             }
         }
-        else if (pos > 30)
+        else
         {
+            // Preview makes no objects, as there is no game to hold them.
             return;
         }
         if (m_type == Notetype.NORMAL_NOTE)
@@ -125,7 +126,7 @@ public class noteblock
             // height.
             if (nextnote != null)
             {
-                nextnote.m_y = nextnote.m_barindex * gameprocess.Instance.m_barheight + nextnote.m_noteindex * gameprocess.Instance.m_barheight / m_notecount;
+                nextnote.m_y = nextnote.m_barindex * gameprocess.Instance.m_barheight + nextnote.m_noteindex * gameprocess.Instance.m_barheight / nextnote.m_notecount;
                 float nextpos = nextnote.m_y - turm;
                 m_y = m_barindex * gameprocess.Instance.m_barheight + m_noteindex * gameprocess.Instance.m_barheight / m_notecount;
                 m_note = gameprocess.Instance.createnote(new Vector3(gameprocess.Instance.m_turntable.judgelines[objindex].transform.position.x,
@@ -297,13 +298,12 @@ public class noteblock
             }
             else if(objindex + 11 == 3)
             {
-                // Channel 3 sets m_currentbpm to the key m_action, or to 0 when bpmlist holds 0
-                // for that key.
+                // Channel 3 sets m_currentbpm to the key m_action, and leaves it as it is when
+                // bpmlist holds 0 for that key (a "00" cell).
                 if(m_y - (float)turm <= 0)
                 {
                     if (gameprocess.Instance.m_loader.bpmlist[m_action] == 0)
                     {
-                        gameprocess.Instance.m_loader.m_currentbpm = 0;
                     }
                     else
                     {

@@ -113,8 +113,8 @@ public class preloaddata {
 				bar.m_visible = true;
 
 				int I;
-				// Each note is two characters; the loop stops before the last pair.
-				for(I = 0; I < linesr[1].Length-2;I+=2)
+				// Each note is two characters; a trailing '\r' is a lone character and is left out.
+				for(I = 0; I < linesr[1].Length-1;I+=2)
 				{
 					if(linesr[1].Length <= I) {continue;}
 					int notedata;
@@ -160,14 +160,14 @@ public class preloaddata {
 					}
 					if(!m_loadlist.ContainsKey(id))
 					{
-						// The value has its trailing space and last character removed; for
-						// duplicate ids the first one wins.
-						m_loadlist.Add(id,s.Substring(0,s.Length-2));
+						// The value has its trailing space and any '\r' removed; for duplicate ids
+						// the first one wins.
+						m_loadlist.Add(id,s.TrimEnd());
 					}
 				}
 				if(linesr[0] == "#BPM")
 				{
-					bpm = float.Parse(linesr[1]);
+					bpm = float.Parse(linesr[1], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				if(linesr[0] == "#GENRE")
 				{
@@ -206,9 +206,8 @@ public class preloaddata {
 						previewfilename += linesr[j];
 						previewfilename += " ";
 					}
-					// The same trimming drops the added space and the last character of the file
-					// name.
-					previewfilename = previewfilename.Substring(0,previewfilename.Length-2);
+					// The same trimming drops the added space and any '\r'.
+					previewfilename = previewfilename.TrimEnd();
 					if(gamemanager.Instance.soundlist == null)
 					{
 						gamemanager.Instance.soundlist = new Dictionary<string,soundclip>();
@@ -229,7 +228,7 @@ public class preloaddata {
 				if(linesr[0] == "#STAGEFILE")
 				{
 					path = path.Replace("\\","/");
-					titlefilename = linesr[1].Substring(0,linesr[1].Length-1);
+					titlefilename = linesr[1].TrimEnd();
 					if(gamemanager.Instance.texturelist.ContainsKey(path+"/"+titlefilename))
 					{
 						tt = gamemanager.Instance.texturelist[path+"/"+titlefilename];
@@ -334,7 +333,7 @@ public class preloaddata {
 				bar.m_visible = true;
 				
 				int I;
-				for(I = 0; I < linesr[1].Length-2;I+=2)
+				for(I = 0; I < linesr[1].Length-1;I+=2)
 				{
 					if(linesr[1].Length <= I) {continue;}
 					int notedata;
@@ -363,7 +362,7 @@ public class preloaddata {
 			else
 			{
 				string s = string.Empty;
-				if(linesr.Length >= 4 && linesr[1] == "MAIN" && linesr[2] == "DATA")
+				if(linesr.Length >= 4 && (linesr[1] == "MAIN" && linesr[2] == "DATA" || (linesr[1] == "Data" && linesr[2] == "field")))
 				{
 					data = true;
 				}
@@ -477,6 +476,7 @@ public class preloaddata {
 			else
 			{
 				m_channel.Remove(m_channel[i]);
+				i--;
 			}
 		}
 

@@ -17,6 +17,8 @@ public class selectmusic : MonoBehaviour {
 	}
 	// Use this for initialization
 	void Start () {
+		// Without a game manager the start scene is on its way; OnEnable asked for it.
+		if(gamemanager.Instance == null) {return;}
 	
 		// Set before the folder loop starts findpath coroutines.
 		EasyFlow.Instance.stopeed = true;
@@ -87,6 +89,7 @@ public class selectmusic : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
+		if(gamemanager.Instance == null) {return;}
 		// Previews run only when a sound option is set and the selected chart has been preloaded.
 		if(gamemanager.Instance.presoundoption == gamemanager.PreSoundOption.None){return;}
 		if(gamemanager.Instance.preloadlist == null) { return;}

@@ -33,10 +33,9 @@ public class start : MonoBehaviour {
 		else
 		{
 			Debug.LogError("Found:"+path);
+			// Only a finished copy is written, so a failed one is tried again on the next launch.
+			File.WriteAllBytes(Application.persistentDataPath+"/Cosmic Lights.wmv",ww.bytes);
 		}
-		
-		// Writes the bytes even when the download failed.
-		File.WriteAllBytes(Application.persistentDataPath+"/Cosmic Lights.wmv",ww.bytes);
 
 		
 		gamemanager.Instance.completed += OnCompleted;
@@ -52,8 +51,9 @@ public class start : MonoBehaviour {
 		{
 			string versionstring = www.text;
 			www.Dispose();
-			// Throws if the text is not a number; a failed request skips the update prompt.
-			if(float.Parse(versionstring) > gamemanager.Instance.version)
+			// The version is read with a '.' decimal point on any device; a text that is not a
+			// number, like a failed request, skips the update prompt.
+			if(float.TryParse(versionstring, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float serverversion) && serverversion > gamemanager.Instance.version)
 			{
 				process = UpdateProcess.STOREWAIT;
 				label.gameObject.SetActive(true);

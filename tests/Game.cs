@@ -76,7 +76,7 @@ public sealed class Game : IDisposable
         lock (server) return server.Answer("/init.php", HttpUtility.ParseQueryString("uudid=" + device + "&username=" + name));
     }
 
-    /// <summary>Writes a chart with CRLF line ends, as the parsers expect, and blank files of the given sizes.</summary>
+    /// <summary>Writes a chart with CRLF line ends, as chart editors write them, and blank files of the given sizes.</summary>
     public string Chart(string folder, string file, string header, string notes)
     {
         Directory.CreateDirectory(Path.Combine(data, folder));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.IO.Hashing;
 using System.Linq;
@@ -22,8 +23,14 @@ public class JobTests
     {
         using Game g = new Game();
         g.Prefs("TargetFrame=60\nPreSoundOption=2\n");
-        g.Load("start");
-        g.Until(() => g.In("firstconnect"));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            g.Load("start");
+            g.Until(() => g.In("firstconnect"));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(60, Application.targetFrameRate);
         Assert.Equal(gamemanager.PreSoundOption.None, gamemanager.Instance.presoundoption);
         Assert.True(File.Exists(Path.Combine(g.data, "Cosmic Lights.wmv")));
@@ -163,6 +170,8 @@ public class JobTests
         g.Until(() => !preview.play);
         Assert.True(gamemanager.Instance.soundlist["kick.wav"].channel.volume < 0.05f);
         g.Until(() => g.Played(100) == 2);
+        preview.filedata = preview.filedata.Replace("MAIN DATA FIELD", "Data field *");
+        g.Until(() => g.Played(100) == 3);
     }
 
     [Fact]
@@ -243,7 +252,7 @@ public class JobTests
     {
         using Game g = new Game();
         g.Chart("songA", "a.bme", "#BPM 240\n#WAV01 kick.wav\n#WAV02 snare.wav\n#WAV03 bgm.wav\n#BMP01 a.png\n#BMP02 b.png",
-            "#00101:03\n#00111:01000200\n#00116:01000000\n#00104:0001\n#00203:78");
+            "#00101:03\n#00111:01000200\n#00116:01000000\n#00104:0001\n#00203:7800");
         g.Blank("songA", "a.png", 10);
         g.Blank("songA", "b.png", 10);
         g.Blank("songA", "kick.wav", 100);
@@ -283,6 +292,8 @@ public class JobTests
         Assert.Equal(17.5f, gameprocess.Instance.m_barheight);
         Assert.Equal(240f, gameprocess.Instance.m_loader.m_bpm);
         g.Frames(0.5f);
+        Assert.Equal(120f, gameprocess.Instance.m_loader.m_bpm);
+        g.Frames(1);
         Assert.Equal(120f, gameprocess.Instance.m_loader.m_bpm);
     }
 

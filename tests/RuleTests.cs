@@ -47,6 +47,10 @@ public class RuleTests
         Texture2D cached = new Texture2D(2, 2);
         m.texturelist[g.data + "/s/title.png"] = cached;
         Assert.Same(cached, new preloaddata { filedata = d.filedata }.preload(g.data + "/s"));
+
+        preloaddata lf = new preloaddata { filedata = "#WAV01 used.wav\n*---------------------- MAIN DATA FIELD\n#00111:0001" };
+        lf.preload(g.data + "/s");
+        Assert.Equal("used.wav", lf.m_loadlist[1]);
     }
 
     [Fact]
@@ -55,8 +59,10 @@ public class RuleTests
         using Game g = new Game();
         string file = g.Chart("s", "a.bme", "#BPM 120\n#WAV01 a.wav",
             "#00111:0100**00\n#00112:00000001\n#00212:**000000\n#00251:01000100\n#00351:01000000\n#00451:00000100");
+        File.WriteAllText(file, File.ReadAllText(file).Replace("\r\n", "\n").TrimEnd());
         bmsloader loader = Play(g, file);
         Assert.DoesNotContain(loader.m_channel, c => c.m_channel >= 51);
+        Assert.Equal("a.wav", loader.m_loadlist[1]);
 
         barblock[] lane1 = loader.m_channel.Single(c => c.m_channel == 12).m_bar.ToArray();
         noteblock head = lane1[0].m_note[0], end = lane1[0].m_note[2];
@@ -113,16 +119,31 @@ public class RuleTests
     public void AHeldLongNoteScoresEachSixteenthUntilReleased()
     {
         using Game g = new Game();
-        g.Chart("s", "a.bme", "#BPM 240\n#WAV01 a.wav", "#00112:01000000\n#00212:**000000");
+        g.Chart("s", "a.bme", "#BPM 240\n#WAV01 a.wav",
+            "#00112:01000000\n#00212:**000000\n#00312:01000000\n#00412:**000000\n#00512:01000000\n#00612:**000000\n#00151:01000000");
         g.ToSelect();
         g.StartChart();
-        g.Frames(1);
+        g.Frames(0.5f);
         g.Press("S");
-        Assert.Equal(170UL, gameprocess.Instance.score);
+        Assert.Equal(0UL, gameprocess.Instance.score);
+        g.Run("up S");
+        g.Frames(14 / 30f);
+        g.Run("down Z", "down S", "wait 0.0333", "up Z");
+        Assert.Equal(340UL, gameprocess.Instance.score);
         g.Frames(0.5f);
         ulong held = gameprocess.Instance.score;
-        Assert.InRange(held, 170UL * 8, 170UL * 10);
+        Assert.InRange(held, 340 + 170UL * 7, 340 + 170UL * 9);
         g.Run("up S", "wait 0.5");
         Assert.Equal(held, gameprocess.Instance.score);
+
+        // The second long note is held past its end; the third can still be struck.
+        g.Frames(29 / 30f);
+        g.Press("S");
+        g.Frames(1.5f);
+        g.Run("up S");
+        g.Frames(14 / 30f);
+        ulong before = gameprocess.Instance.score;
+        g.Press("S");
+        Assert.Equal(before + 170, gameprocess.Instance.score);
     }
 }
