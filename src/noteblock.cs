@@ -302,10 +302,7 @@ public class noteblock
                 // bpmlist holds 0 for that key (a "00" cell).
                 if(m_y - (float)turm <= 0)
                 {
-                    if (gameprocess.Instance.m_loader.bpmlist[m_action] == 0)
-                    {
-                    }
-                    else
+                    if (gameprocess.Instance.m_loader.bpmlist[m_action] != 0)
                     {
                         gameprocess.Instance.m_loader.m_currentbpm = m_action;
                     }
