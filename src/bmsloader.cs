@@ -518,7 +518,7 @@ public class bmsloader
                             // A held body is measured at its y plus m_longnoteindex sixteenths of
                             // a bar, the point the hold has scored up to.
                             neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y +
-                                ((float)m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
+                                (m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
                                 -m_time_pos);
                         }
                         else
@@ -536,7 +536,7 @@ public class bmsloader
                         if (m_channel[findchannel].m_bar[i].m_note[j].m_type==noteblock.Notetype.LONGMIDDLE_NOTE)
                         {
                             eta_l = Mathf.Abs((m_channel[findchannel].m_bar[i].m_note[j].m_y +
-                                (float)m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
+                                m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
                                 -m_time_pos);
                         }
                         else
@@ -628,7 +628,7 @@ public class bmsloader
                         if (m_channel[findchannel].m_bar[i].m_note[j].m_type == noteblock.Notetype.LONGMIDDLE_NOTE)
                         {
                             neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y +
-                                ((float)m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
+                                (m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
                                 - m_time_pos);
                         }
                         else
@@ -646,7 +646,7 @@ public class bmsloader
                         if (m_channel[findchannel].m_bar[i].m_note[j].m_type == noteblock.Notetype.LONGMIDDLE_NOTE)
                         {
                             eta_l = Mathf.Abs((m_channel[findchannel].m_bar[i].m_note[j].m_y +
-                                (float)m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
+                                m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
                                 - m_time_pos);
                         }
                         else
@@ -782,14 +782,14 @@ public class bmsloader
 
     /// <summary>
     /// Appends a bar to the internal lane that channelindex maps to for the key type; for example,
-    /// in the 0 layout channel 16 moves to lane 11 and 11 to 15 move up one. A missing lane is
+    /// in the FiveKeys layout channel 16 moves to lane 11 and 11 to 15 move up one. A missing lane is
     /// created and the call repeats once, which then finds it.
     /// </summary>
     private void insertbar(barblock barobj, int channelindex)
     {
         int findindex = channelindex;
 
-        if (gamemanager.Instance.keytype == 0)
+        if (gamemanager.Instance.keytype == gamemanager.KeyType.FiveKeys)
         {
             if (channelindex >= 11 && channelindex <= 15)
             {
@@ -1063,7 +1063,7 @@ public class bmsloader
                     }
                 }
 
-                if ((int)gamemanager.Instance.bgaoption == 0)
+                if (gamemanager.Instance.bgaoption == gamemanager.BgaOption.BGA)
                 {
                     if (!isimage)
                     {
@@ -1102,7 +1102,7 @@ public class bmsloader
                 }
             }
 
-            if ((int)gamemanager.Instance.bgaoption == 0)
+            if (gamemanager.Instance.bgaoption == gamemanager.BgaOption.BGA)
             {
                 if (!isimage)
                 {
@@ -1117,7 +1117,7 @@ public class bmsloader
                 }
             }
         }
-        if ((int)gamemanager.Instance.bgaoption == 0)
+        if (gamemanager.Instance.bgaoption == gamemanager.BgaOption.BGA)
         {
             testmovie.Instance.settexture(0);
         }
@@ -1169,7 +1169,7 @@ public class bmsloader
                     UnityEngine.Random.seed = (int)(Time.realtimeSinceStartup * 1000.0f) + tmpch;
                 }
             }
-            else if (gamemanager.Instance.keytype == 0)
+            else if (gamemanager.Instance.keytype == gamemanager.KeyType.FiveKeys)
             {
                 for (tmpch = 11; tmpch < 17; tmpch++)
                 {
@@ -1384,7 +1384,7 @@ public class bmsloader
         // itra is the number of playable lanes counted up from channel 11 for the chosen key type;
         // it falls back to 5 when no branch matches.
         int itra = 5;
-        if (gamemanager.Instance.keytype == 0)
+        if (gamemanager.Instance.keytype == gamemanager.KeyType.FiveKeys)
         {
             itra = 6;
         }

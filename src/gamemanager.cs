@@ -171,7 +171,7 @@ public class gamemanager : MonoBehaviour {
 				ERRCHECK(system.init(64, FMOD.INITFLAGS.NORMAL, (IntPtr)0));
 			else Debug.LogError("Error Init");
 
-            uuid = SystemInfo.deviceUniqueIdentifier.ToString();
+            uuid = SystemInfo.deviceUniqueIdentifier;
 			
 			speed=1.0f;
 			

@@ -55,7 +55,7 @@ public class preloaddata {
 		data = data.ToUpper();
 		for(int i = 0; i < length; i++)
 		{
-			retval += get36index(char.Parse(data.Substring(i,1))) * Mathf.Pow(36,(float)(length-(i+1)));
+			retval += get36index(char.Parse(data.Substring(i,1))) * Mathf.Pow(36,length-(i+1));
 		}
 
 		return (int)retval;
