@@ -181,7 +181,6 @@ public class bmsloader
             return JUDGE.COOLMISS;
         }
         float neardistance = 0;
-        int action = 0;
         bool setflag = false;
         int nearbarindex = -1;
         int nearnoteindex = -1;
@@ -207,8 +206,6 @@ public class bmsloader
                         continue;
                     }
 
-                    // The first candidate sets the distance without storing action; action is set
-                    // only when a later note is closer and is not used in the result.
                     if (!setflag)
                     {
                         neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - startpos);
@@ -221,7 +218,6 @@ public class bmsloader
                         if (neardistance > Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - startpos))
                         {
                             neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - startpos);
-                            action = m_channel[findchannel].m_bar[i].m_note[j].m_action;
                             nearbarindex = i;
                             nearnoteindex = j;
                         }
@@ -481,7 +477,6 @@ public class bmsloader
             return JUDGE.COOLMISS;
         }
         float neardistance = 0;
-        int action = 0;
         bool setflag = false;
         int nearbarindex = -1;
         int nearnoteindex = -1;
@@ -546,7 +541,6 @@ public class bmsloader
                         if (neardistance > eta_l)
                         {
                             neardistance = eta_l;
-                            action = m_channel[findchannel].m_bar[i].m_note[j].m_action;
                             nearbarindex = i;
                             nearnoteindex = j;
                         }
@@ -587,7 +581,6 @@ public class bmsloader
             return JUDGE.COOLMISS;
         }
         float neardistance = 0;
-        int action = 0;
         bool setflag = false;
         int nearbarindex = -1;
         int nearnoteindex = -1;
@@ -656,7 +649,6 @@ public class bmsloader
                         if (neardistance > eta_l)
                         {
                             neardistance = eta_l;
-                            action = m_channel[findchannel].m_bar[i].m_note[j].m_action;
                             nearbarindex = i;
                             nearnoteindex = j;
                         }

@@ -249,10 +249,9 @@ public class noteblock
                     gameprocess.Instance.m_turntable.judgelines[objindex].transform.position.y, notepos);
                 if (gamemanager.Instance.gameplayoption["fadein"])
                 {
-                    float fadetimelimit = 1;
                     // Alpha is notepos / 20, capped at 1: notepos 10 gives 0.5, and 20 or more
                     // gives 1.
-                    fadetimelimit = notepos / 20;
+                    float fadetimelimit = notepos / 20;
                     if (fadetimelimit > 1)
                     {
                         fadetimelimit = 1f;
@@ -263,8 +262,7 @@ public class noteblock
                 }
                 if (gamemanager.Instance.gameplayoption["fadeout"])
                 {
-                    float fadetimelimit = 1;
-                    fadetimelimit = notepos / 20;
+                    float fadetimelimit = notepos / 20;
                     if (fadetimelimit > 1)
                     {
                         fadetimelimit = 1f;

@@ -126,7 +126,6 @@ public class preloaddata {
 					{
 						notedata = System.Convert.ToInt32(linesr[1].Substring(I,2),16);
 					}
-					string[] s = {linesr[1].Substring(I,1),linesr[1].Substring(I+1,1)};
 					noteblock note = new noteblock();
 						note.m_judgevisible = true;
 						note.m_visible = true;
@@ -302,7 +301,6 @@ public class preloaddata {
 		string[] textsr = filedata.Split(savechar3,System.StringSplitOptions.RemoveEmptyEntries);
 		bool data = false;
 		int i;
-		Texture2D tt = null;
 		for (i = 0; i < textsr.Length; i++) {
 			string[] linesr;
 			if (data) {
@@ -345,7 +343,6 @@ public class preloaddata {
 					{
 						notedata = System.Convert.ToInt32(linesr[1].Substring(I,2),16);
 					}
-					string[] s = {linesr[1].Substring(I,1),linesr[1].Substring(I+1,1)};
 					noteblock note = new noteblock();
 					note.m_judgevisible = true;
 					note.m_visible = true;
@@ -361,7 +358,6 @@ public class preloaddata {
 			}
 			else
 			{
-				string s = string.Empty;
 				if(linesr.Length >= 4 && (linesr[1] == "MAIN" && linesr[2] == "DATA" || (linesr[1] == "Data" && linesr[2] == "field")))
 				{
 					data = true;
