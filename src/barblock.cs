@@ -29,11 +29,11 @@ public class barblock
             m_y = m_index * gameprocess.Instance.m_barheight;
         }
         int i;
-        float room = m_note.Count;
+        float notecount = m_note.Count;
         for (i = 0; i < m_note.Count; i++)
         {
             m_note[i].m_noteindex = i;
-            m_note[i].m_notecount = room;
+            m_note[i].m_notecount = notecount;
             m_note[i].m_barindex = m_index;
             if (gameprocess.Instance == null) // use for preview
             {
@@ -46,7 +46,7 @@ public class barblock
            
         }
     }
-    public void makeobject(int objindex, float turm)
+    public void makeobject(int objindex, float scrollpos)
     {
         if (gameprocess.Instance == null)
         {
@@ -60,16 +60,16 @@ public class barblock
         // same frame.
         for (int i = 0; i < m_note.Count; i++)
         {            
-            m_note[i].makeobject(objindex,turm);
-            m_note[i].processnote(objindex,turm);
+            m_note[i].makeobject(objindex,scrollpos);
+            m_note[i].processnote(objindex,scrollpos);
         }
 
     }
-    public void processnote(int objindex,float turm)
+    public void processnote(int objindex,float scrollpos)
     {
         for (int i = 0; i < m_note.Count; i++)
         {
-            m_note[i].processnote(objindex, turm);
+            m_note[i].processnote(objindex, scrollpos);
         }
     }
     /// <summary>

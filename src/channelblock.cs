@@ -29,9 +29,9 @@ public class channelblock
         m_bar.Clear();
     }
     /// <summary>
-    /// Called every frame with the current scroll position, turm.
+    /// Called every frame with the current scroll position.
     /// </summary>
-    public void processnote(double turm)
+    public void processnote(double scrollpos)
     {
         for (int i = 0; i < m_bar.Count; i++)
         {
@@ -43,8 +43,8 @@ public class channelblock
                 if (gameprocess.Instance != null)
                 {
                     m_bar[i].m_y = m_bar[i].m_index * gameprocess.Instance.m_barheight;
-                    double turmhelper = m_bar[i].m_y - turm;
-                    if (turmhelper < -gameprocess.Instance.m_barheight*2)
+                    double barpos = m_bar[i].m_y - scrollpos;
+                    if (barpos < -gameprocess.Instance.m_barheight*2)
                     {
                         
                         continue;
@@ -59,27 +59,27 @@ public class channelblock
             if (gameprocess.Instance != null)
             {
                 m_bar[i].m_y = m_bar[i].m_index * gameprocess.Instance.m_barheight;
-                double turmhelper = m_bar[i].m_y - turm;
-                // Notes spawn only within barheight / speed of turm; beyond that they are only
+                double barpos = m_bar[i].m_y - scrollpos;
+                // Notes spawn only within barheight / speed of scrollpos; beyond that they are only
                 // updated. Height 30 and speed 2 give 15.
-                if (turmhelper < gameprocess.Instance.m_barheight/gamemanager.Instance.speed)
+                if (barpos < gameprocess.Instance.m_barheight/gamemanager.Instance.speed)
                 {
-                    m_bar[i].makeobject(m_channel - 11, (float)turm);
+                    m_bar[i].makeobject(m_channel - 11, (float)scrollpos);
                 }
                 else
                 {
-                    m_bar[i].processnote(m_channel - 11, (float)turm);
+                    m_bar[i].processnote(m_channel - 11, (float)scrollpos);
                 }
                 // When a bar falls two bars behind, notes whose nextnote is still within half a
                 // bar move to the next bar, so long notes spanning bars keep updating. The bar is
                 // then hidden and stays hidden, since the re-show test uses the same limit.
-                if (turmhelper < -gameprocess.Instance.m_barheight*2)
+                if (barpos < -gameprocess.Instance.m_barheight*2)
                 {
                     foreach (noteblock nb in m_bar[i].m_note)
                     {
                         if (nb.nextnote != null)
                         {
-                            if (nb.nextnote.m_y-turm > -gameprocess.Instance.m_barheight*0.5f)
+                            if (nb.nextnote.m_y-scrollpos > -gameprocess.Instance.m_barheight*0.5f)
                             {
                                 if (m_bar.Count > i + 1)
                                 {
@@ -94,10 +94,10 @@ public class channelblock
             else
             {
                 m_bar[i].m_y = m_bar[i].m_index * 30;
-                double turmhelper = m_bar[i].m_y - turm;
-                m_bar[i].processnote(m_channel - 11, (float)turm);
+                double barpos = m_bar[i].m_y - scrollpos;
+                m_bar[i].processnote(m_channel - 11, (float)scrollpos);
                 // Preview hides a bar once it is a full bar (30) past.
-                if (turmhelper+30 < 0)
+                if (barpos+30 < 0)
                 {
                     m_bar[i].m_visible = false;
                 }

@@ -31,10 +31,10 @@ public class noteblock
 
     public GameObject[] sobj;
     /// <summary>
-    /// Spawns this note's GameObject once it is within barheight / speed of turm. It does nothing
+    /// Spawns this note's GameObject once it is within barheight / speed of scrollpos. It does nothing
     /// for action 0, for a note already spawned or consumed, or for a lane outside the key layout.
     /// </summary>
-    public void makeobject(int objindex, float turm)
+    public void makeobject(int objindex, float scrollpos)
     {
         if(m_action == 0)
         {
@@ -89,7 +89,7 @@ public class noteblock
         {
             m_y = m_barindex * gameprocess.Instance.m_barheight + m_noteindex * gameprocess.Instance.m_barheight / m_notecount;
         }
-        float pos = m_y - turm;
+        float pos = m_y - scrollpos;
         if (gameprocess.Instance != null)
         {
             if (pos > gameprocess.Instance.m_barheight / gamemanager.Instance.speed)
@@ -127,7 +127,7 @@ public class noteblock
             if (nextnote != null)
             {
                 nextnote.m_y = nextnote.m_barindex * gameprocess.Instance.m_barheight + nextnote.m_noteindex * gameprocess.Instance.m_barheight / nextnote.m_notecount;
-                float nextpos = nextnote.m_y - turm;
+                float nextpos = nextnote.m_y - scrollpos;
                 m_y = m_barindex * gameprocess.Instance.m_barheight + m_noteindex * gameprocess.Instance.m_barheight / m_notecount;
                 m_note = gameprocess.Instance.createnote(new Vector3(gameprocess.Instance.m_turntable.judgelines[objindex].transform.position.x,
                     gameprocess.Instance.m_turntable.judgelines[objindex].transform.position.y, (nextpos + pos) * 0.5f), gameprocess.Instance.m_turntable.judgelines[objindex].localRotation, 0);
@@ -144,7 +144,7 @@ public class noteblock
     /// Recomputes position and moves or stretches the object. It removes the object once it is
     /// past, scores a missed single note, and fires BGA, BPM and sound events at the judge line.
     /// </summary>
-    public void processnote(int objindex,double turm)
+    public void processnote(int objindex,double scrollpos)
     {
         if (gameprocess.Instance == null)
         {
@@ -161,7 +161,7 @@ public class noteblock
                 nextnote.m_y = nextnote.m_barindex * gameprocess.Instance.m_barheight + nextnote.m_noteindex * gameprocess.Instance.m_barheight / nextnote.m_notecount;
                 // Long-note objects are removed once the tail is more than a quarter bar below the
                 // judge line, with no judgement here.
-                if(nextnote.m_y-(float)turm < -gameprocess.Instance.m_barheight/4)
+                if(nextnote.m_y-(float)scrollpos < -gameprocess.Instance.m_barheight/4)
                 {
                     
                     gameprocess.Instance.destroynote(m_note);
@@ -174,7 +174,7 @@ public class noteblock
                 
                 // A single note more than a quarter bar past scores one bad. Clearing
                 // m_judgevisible keeps the bad from being counted twice.
-                if (m_y - (float)turm < -gameprocess.Instance.m_barheight/4)
+                if (m_y - (float)scrollpos < -gameprocess.Instance.m_barheight/4)
                 {
                     if (m_judgevisible)
                     {
@@ -216,7 +216,7 @@ public class noteblock
             }
             // m_longnoteindex shifts the head in sixteenths of a bar. While m_longcheck is set,
             // the head is pinned at the judge line (0).
-            float notepos = m_y + m_longnoteindex * gameprocess.Instance.m_barheight / 16-(float)turm;
+            float notepos = m_y + m_longnoteindex * gameprocess.Instance.m_barheight / 16-(float)scrollpos;
             if (m_longnoteindex > 0 && m_longcheck)
             {
                 if(notepos != 0)
@@ -227,18 +227,18 @@ public class noteblock
             float headpos = notepos;
             if (nextnote != null)
             {
-                // titlepos is the tail's offset from the head. The body is dropped once the tail
+                // tailpos is the tail's offset from the head. The body is dropped once the tail
                 // falls more than one lane thickness below the head.
-                float titlepos = nextnote.m_y - (float)turm - headpos;
-                notepos = (notepos + (nextnote.m_y-(float)turm)) * 0.5f;
+                float tailpos = nextnote.m_y - (float)scrollpos - headpos;
+                notepos = (notepos + (nextnote.m_y-(float)scrollpos)) * 0.5f;
                 
-                if (titlepos + gameprocess.Instance.m_turntable.judgelines[objindex].transform.localScale.y < 0)
+                if (tailpos + gameprocess.Instance.m_turntable.judgelines[objindex].transform.localScale.y < 0)
                 {
                     gameprocess.Instance.destroynote(m_note);
                     m_note = null;
                     return;
                 }
-                float mscale = Mathf.Abs(titlepos + gameprocess.Instance.m_turntable.judgelines[objindex].transform.localScale.y);
+                float mscale = Mathf.Abs(tailpos + gameprocess.Instance.m_turntable.judgelines[objindex].transform.localScale.y);
 
                 m_note.transform.localScale = new Vector3(m_note.transform.localScale.x,
                 mscale, m_note.transform.localScale.z);
@@ -251,26 +251,26 @@ public class noteblock
                 {
                     // Alpha is notepos / 20, capped at 1: notepos 10 gives 0.5, and 20 or more
                     // gives 1.
-                    float fadetimelimit = notepos / 20;
-                    if (fadetimelimit > 1)
+                    float alpha = notepos / 20;
+                    if (alpha > 1)
                     {
-                        fadetimelimit = 1f;
+                        alpha = 1f;
                     }
                     // Renderer.material gives each note its own material instance, so the tint
                     // touches only this note.
-                    m_note.GetComponent<MeshRenderer>().material.SetColor("_TintColor", new Color(0.5f, 0.5f, 0.5f, fadetimelimit));
+                    m_note.GetComponent<MeshRenderer>().material.SetColor("_TintColor", new Color(0.5f, 0.5f, 0.5f, alpha));
                 }
                 if (gamemanager.Instance.gameplayoption["fadeout"])
                 {
-                    float fadetimelimit = notepos / 20;
-                    if (fadetimelimit > 1)
+                    float alpha = notepos / 20;
+                    if (alpha > 1)
                     {
-                        fadetimelimit = 1f;
+                        alpha = 1f;
                     }
                     // Inverse of fadein: notepos 5 gives 0.75, and 20 or more gives 0. With both
                     // options on, this value is the one left.
-                    fadetimelimit = 1 - fadetimelimit;
-                    m_note.GetComponent<MeshRenderer>().material.SetColor("_TintColor", new Color(0.5f, 0.5f, 0.5f, fadetimelimit));
+                    alpha = 1 - alpha;
+                    m_note.GetComponent<MeshRenderer>().material.SetColor("_TintColor", new Color(0.5f, 0.5f, 0.5f, alpha));
                 }
             }
         }
@@ -285,7 +285,7 @@ public class noteblock
             // but only with BGA on.
             if (objindex+11 == 4)
             {
-                if (m_y - (float)turm <= 0)
+                if (m_y - (float)scrollpos <= 0)
                 {
                     if(gamemanager.Instance.bgaoption == gamemanager.BgaOption.BGA)
                     {
@@ -298,7 +298,7 @@ public class noteblock
             {
                 // Channel 3 sets m_currentbpm to the key m_action, and leaves it as it is when
                 // bpmlist holds 0 for that key (a "00" cell).
-                if(m_y - (float)turm <= 0)
+                if(m_y - (float)scrollpos <= 0)
                 {
                     if (gameprocess.Instance.m_loader.bpmlist[m_action] != 0)
                     {
@@ -313,7 +313,7 @@ public class noteblock
         // m_visible is cleared even when no mapping exists, so this fires once.
         if (gameprocess.Instance == null)
         {
-            if (m_y - (float)turm <= 0)
+            if (m_y - (float)scrollpos <= 0)
             {
                 if (gamemanager.Instance.preloadlist[gamemanager.Instance.bmsfilename].m_loadlist.TryGetValue(m_action, out string value))
                 {
@@ -344,7 +344,7 @@ public class noteblock
             {
                 if (objindex < 0 || objindex > 4)
                 {
-                    if (m_y - (float)turm <= 0)
+                    if (m_y - (float)scrollpos <= 0)
                     {
                         gameprocess.Instance.m_loader.play(m_action);
                         m_visible = false;
@@ -355,7 +355,7 @@ public class noteblock
             {
                 if (objindex < 0 || objindex > 5)
                 {
-                    if (m_y - (float)turm <= 0)
+                    if (m_y - (float)scrollpos <= 0)
                     {
                         gameprocess.Instance.m_loader.play(m_action);
                         m_visible = false;
@@ -366,7 +366,7 @@ public class noteblock
             {
                 if (objindex < 0 || objindex > 7)
                 {
-                    if (m_y - (float)turm <= 0)
+                    if (m_y - (float)scrollpos <= 0)
                     {
                         gameprocess.Instance.m_loader.play(m_action);
                         m_visible = false;
@@ -377,7 +377,7 @@ public class noteblock
             {
                 if (objindex < 0 || objindex > 6)
                 {
-                    if (m_y - (float)turm <= 0)
+                    if (m_y - (float)scrollpos <= 0)
                     {
                         gameprocess.Instance.m_loader.play(m_action);
                         m_visible = false;

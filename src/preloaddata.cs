@@ -68,13 +68,13 @@ public class preloaddata {
 	{
 		m_time = 0;
 		path = filepath;
-		char[] savechar1 = {' '};
-		char[] savechar2 = {':','#','\n'};
-		char[] savechar3 = {'\n'};
+		char[] splitspace = {' '};
+		char[] splitcolon = {':','#','\n'};
+		char[] splitline = {'\n'};
 		m_channel = new List<channelblock>();
 		// Header lines are split on spaces until a MAIN DATA or Data field line switches to
 		// data-line parsing with ':' and '#'.
-		string[] textsr = filedata.Split(savechar3,System.StringSplitOptions.RemoveEmptyEntries);
+		string[] textsr = filedata.Split(splitline,System.StringSplitOptions.RemoveEmptyEntries);
 		bool data = false;
 		int i;
 		Texture2D tt = null;
@@ -82,10 +82,10 @@ public class preloaddata {
 		for (i = 0; i < textsr.Length; i++) {
 			string[] linesr;
 			if (data) {
-				linesr = textsr [i].Split (savechar2, System.StringSplitOptions.RemoveEmptyEntries);
+				linesr = textsr [i].Split (splitcolon, System.StringSplitOptions.RemoveEmptyEntries);
 			}
 			else {
-				linesr = textsr [i].Split (savechar1, System.StringSplitOptions.RemoveEmptyEntries);
+				linesr = textsr [i].Split (splitspace, System.StringSplitOptions.RemoveEmptyEntries);
 			}
 			if (linesr.Length == 0) {
 				continue;
@@ -294,20 +294,20 @@ public class preloaddata {
 	{
 		m_time = 0;
 		fade = 3;
-		char[] savechar1 = {' '};
-		char[] savechar2 = {':','#','\n'};
-		char[] savechar3 = {'\n'};
+		char[] splitspace = {' '};
+		char[] splitcolon = {':','#','\n'};
+		char[] splitline = {'\n'};
 		m_channel = new List<channelblock>();
-		string[] textsr = filedata.Split(savechar3,System.StringSplitOptions.RemoveEmptyEntries);
+		string[] textsr = filedata.Split(splitline,System.StringSplitOptions.RemoveEmptyEntries);
 		bool data = false;
 		int i;
 		for (i = 0; i < textsr.Length; i++) {
 			string[] linesr;
 			if (data) {
-				linesr = textsr [i].Split (savechar2, System.StringSplitOptions.RemoveEmptyEntries);
+				linesr = textsr [i].Split (splitcolon, System.StringSplitOptions.RemoveEmptyEntries);
 			}
 			else {
-				linesr = textsr [i].Split (savechar1, System.StringSplitOptions.RemoveEmptyEntries);
+				linesr = textsr [i].Split (splitspace, System.StringSplitOptions.RemoveEmptyEntries);
 			}
 			if (linesr.Length == 0) {
 				continue;
@@ -452,15 +452,15 @@ public class preloaddata {
 		// One bar of four beats in seconds; at 120 BPM that is 240000/120/1000 = 2 s.
 		double processtime = 240000.0f/bpm/1000.0f;//마디를 처리하는 시간임.
 		// Position in units of 30 per bar, for example 1 s at 120 BPM gives 15.
-		double m_index = m_time/processtime * 30;//bar 인덱스임.bar는 0~255
-		while((float)barlineindex*30-m_index < 30)//끝마디보다 작을경우 끝마디의 시간을 증가시킴
+		double scrollpos = m_time/processtime * 30;//bar 인덱스임.bar는 0~255
+		while((float)barlineindex*30-scrollpos < 30)//끝마디보다 작을경우 끝마디의 시간을 증가시킴
 		{
 			barlineindex++;
 		}
 		int count = 0;
 		for(int i = 0; i < m_channel.Count; i++)
 		{
-			m_channel[i].processnote(m_index);
+			m_channel[i].processnote(scrollpos);
 			if(m_channel[i].m_bar.Count > 0)
 			{
 				if(!m_channel[i].m_bar[0].m_visible)

@@ -27,11 +27,11 @@ public class selectmusic : MonoBehaviour {
 		DisableSystemUI.DisableNavUI();
 		string[] directorys = Directory.GetDirectories(Application.persistentDataPath);
 		GameObject dirtemplete = Resources.Load("ui/directory") as GameObject;
-		char[] savechar = {'\\','/'};
+		char[] splitpath = {'\\','/'};
 		for(int i = 0; i < directorys.Length;i++)
 		{
 			GameObject go = Instantiate(dirtemplete) as GameObject;
-			string[] temp = directorys[i].Split(savechar,System.StringSplitOptions.RemoveEmptyEntries);
+			string[] temp = directorys[i].Split(splitpath,System.StringSplitOptions.RemoveEmptyEntries);
 			go.transform.FindChild("Label").GetComponent<UILabel>().text = temp[temp.Length-1];
 			go.GetComponent<directorybutton>().directory = temp[temp.Length-1];
 			go.transform.parent = grid;
