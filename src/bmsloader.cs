@@ -480,10 +480,10 @@ public class bmsloader
         bool setflag = false;
         int nearbarindex = -1;
         int nearnoteindex = -1;
-        // m_time_pos is the song time converted to scroll units: seconds divided by seconds per
+        // timepos is the song time converted to scroll units: seconds divided by seconds per
         // bar, times bar height.
-        float thres = 240000f / m_bpm / 1000f;
-        float m_time_pos = (float)m_time / thres * gameprocess.Instance.m_barheight;
+        float bartime = 240000f / m_bpm / 1000f;
+        float timepos = (float)m_time / bartime * gameprocess.Instance.m_barheight;
 
         for (int i = 0; i < m_channel[findchannel].m_bar.Count; i++)
         {
@@ -499,8 +499,8 @@ public class bmsloader
                     // always a candidate because its judged point moves.
                     if (m_channel[findchannel].m_bar[i].m_note[j].m_type != noteblock.Notetype.LONGMIDDLE_NOTE)
                     {
-                        float est_l = m_channel[findchannel].m_bar[i].m_note[j].m_y - m_time_pos;
-                        if (est_l < 0)
+                        float ahead = m_channel[findchannel].m_bar[i].m_note[j].m_y - timepos;
+                        if (ahead < 0)
                         {
                             continue;
                         }
@@ -514,11 +514,11 @@ public class bmsloader
                             // a bar, the point the hold has scored up to.
                             neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y +
                                 (m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
-                                -m_time_pos);
+                                -timepos);
                         }
                         else
                         {
-                            neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - m_time_pos);
+                            neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - timepos);
                         }
                         nearbarindex = i;
                         nearnoteindex = j;
@@ -526,21 +526,21 @@ public class bmsloader
                     }
                     else
                     {
-                        float eta_l;
+                        float distance;
 
                         if (m_channel[findchannel].m_bar[i].m_note[j].m_type==noteblock.Notetype.LONGMIDDLE_NOTE)
                         {
-                            eta_l = Mathf.Abs((m_channel[findchannel].m_bar[i].m_note[j].m_y +
+                            distance = Mathf.Abs((m_channel[findchannel].m_bar[i].m_note[j].m_y +
                                 m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
-                                -m_time_pos);
+                                -timepos);
                         }
                         else
                         {
-                            eta_l = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y-m_time_pos);
+                            distance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y-timepos);
                         }
-                        if (neardistance > eta_l)
+                        if (neardistance > distance)
                         {
-                            neardistance = eta_l;
+                            neardistance = distance;
                             nearbarindex = i;
                             nearnoteindex = j;
                         }
@@ -584,8 +584,8 @@ public class bmsloader
         bool setflag = false;
         int nearbarindex = -1;
         int nearnoteindex = -1;
-        float thres = 240000f / m_bpm / 1000f;
-        float m_time_pos = (float)m_time / thres * gameprocess.Instance.m_barheight;
+        float bartime = 240000f / m_bpm / 1000f;
+        float timepos = (float)m_time / bartime * gameprocess.Instance.m_barheight;
 
         for (int i = 0; i < m_channel[findchannel].m_bar.Count; i++)
         {
@@ -609,8 +609,8 @@ public class bmsloader
                     }
                     if (m_channel[findchannel].m_bar[i].m_note[j].m_type != noteblock.Notetype.LONGMIDDLE_NOTE)
                     {
-                        float est_l = m_channel[findchannel].m_bar[i].m_note[j].m_y - m_time_pos;
-                        if (est_l < 0)
+                        float ahead = m_channel[findchannel].m_bar[i].m_note[j].m_y - timepos;
+                        if (ahead < 0)
                         {
                             continue;
                         }
@@ -622,11 +622,11 @@ public class bmsloader
                         {
                             neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y +
                                 (m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
-                                - m_time_pos);
+                                - timepos);
                         }
                         else
                         {
-                            neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - m_time_pos);
+                            neardistance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - timepos);
                         }
                         nearbarindex = i;
                         nearnoteindex = j;
@@ -634,21 +634,21 @@ public class bmsloader
                     }
                     else
                     {
-                        float eta_l;
+                        float distance;
 
                         if (m_channel[findchannel].m_bar[i].m_note[j].m_type == noteblock.Notetype.LONGMIDDLE_NOTE)
                         {
-                            eta_l = Mathf.Abs((m_channel[findchannel].m_bar[i].m_note[j].m_y +
+                            distance = Mathf.Abs((m_channel[findchannel].m_bar[i].m_note[j].m_y +
                                 m_channel[findchannel].m_bar[i].m_note[j].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
-                                - m_time_pos);
+                                - timepos);
                         }
                         else
                         {
-                            eta_l = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - m_time_pos);
+                            distance = Mathf.Abs(m_channel[findchannel].m_bar[i].m_note[j].m_y - timepos);
                         }
-                        if (neardistance > eta_l)
+                        if (neardistance > distance)
                         {
-                            neardistance = eta_l;
+                            neardistance = distance;
                             nearbarindex = i;
                             nearnoteindex = j;
                         }
@@ -677,7 +677,7 @@ public class bmsloader
             {
                 float judgetime = m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_y +
                 (m_channel[findchannel].m_bar[nearbarindex].m_note[nearnoteindex].m_longnoteindex * gameprocess.Instance.m_barheight / 16f)
-                - m_time_pos;
+                - timepos;
                 // Scores only once the current time has passed the tracked point. With the hold at
                 // index 3 and a bar height of 32, that point is y + 6.
                 if (judgetime <= 0)
@@ -743,17 +743,17 @@ public class bmsloader
     /// </summary>
     private int get36index(char _val)
     {
-        int intchage = 0;
+        int id = 0;
 
         if (_val >= '0' && _val <= '9')
         {
-            intchage = _val - '0';
+            id = _val - '0';
         }
         else
         {
-            intchage = _val - 'A' + 10;
+            id = _val - 'A' + 10;
         }
-        return intchage;
+        return id;
     }
 
     /// <summary>
@@ -926,8 +926,7 @@ public class bmsloader
                     // that line creates bpmlist.
                     if (channel == 3)
                     {
-                        string donddata = tmpsplitarr[1].Substring(j, 2);
-                        notedata = Convert.ToInt32(donddata, 16);
+                        notedata = Convert.ToInt32(tmpsplitarr[1].Substring(j, 2), 16);
                         if (!bpmlist.Contains(notedata))
                         {
                             bpmlist.Add(notedata);
@@ -1263,7 +1262,7 @@ public class bmsloader
         for (int i = 0; i < m_channel.Count; i++)
         {
             bool setflag;
-            float eta;
+            float distance;
             channelblock item = m_channel[i];
             if ((item.m_channel >= 11 && item.m_channel < 20))
             {
@@ -1277,8 +1276,8 @@ public class bmsloader
                     }
                     if (!setflag)
                     {
-                        eta = Mathf.Abs(startpos - bar.m_y);
-                        if (neardistance < eta)
+                        distance = Mathf.Abs(startpos - bar.m_y);
+                        if (neardistance < distance)
                         {
                             continue;
                         }
@@ -1298,10 +1297,10 @@ public class bmsloader
                         }
                         else
                         {
-                            eta = Mathf.Abs(startpos - note.m_y);
-                            if (neardistance > eta)
+                            distance = Mathf.Abs(startpos - note.m_y);
+                            if (neardistance > distance)
                             {
-                                neardistance = eta;
+                                neardistance = distance;
                                 m_keysound[item.m_channel - 11] = note.m_action;
                             }
                         }
@@ -1326,11 +1325,11 @@ public class bmsloader
     {
         // One bar lasts four beats, so its length in seconds is 240000 / bpm / 1000; at 120 bpm
         // that is 2 seconds, and a frame of 0.016 s advances 0.008 of a bar.
-        float thres = 240000f / m_bpm / 1000f; // 1 Ratio Time
-        float currentframe = Time.deltaTime / thres;
+        float bartime = 240000f / m_bpm / 1000f;
+        float currentframe = Time.deltaTime / bartime;
         startpos += currentframe * gameprocess.Instance.m_barheight;
         moving += currentframe;
-        #region Weiden Presser.
+        #region Speed
         if (Input.GetKeyDown(KeyCode.UpArrow))
         {
             gameprocess.Instance.speedchange(gamemanager.Instance.speed + 0.5f);
@@ -1349,7 +1348,7 @@ public class bmsloader
             {
                 // The wave option swings the speed between 0.4 and 1.6 times its base, with the
                 // sine advancing four radians per bar.
-                tmpspeed = Mathf.Sin((float)(m_time * 4 / thres)) * 0.6f * gameprocess.Instance.speed + gameprocess.Instance.speed;
+                tmpspeed = Mathf.Sin((float)(m_time * 4 / bartime)) * 0.6f * gameprocess.Instance.speed + gameprocess.Instance.speed;
                 gameprocess.Instance.m_barheight = 35 * tmpspeed;
             }
             // startpos is recomputed from the bar count travelled, so a change of m_barheight
@@ -1369,28 +1368,28 @@ public class bmsloader
         {
             // Without a gameprocess instance the scroll runs on m_time at a fixed 30 units per
             // bar.
-            startpos = (float)m_time / thres * 30;
+            startpos = (float)m_time / bartime * 30;
         }
         #endregion
         m_judge = JUDGE.COOLMISS;
-        // itra is the number of playable lanes counted up from channel 11 for the chosen key type;
+        // lanecount is the number of playable lanes counted up from channel 11 for the chosen key type;
         // it falls back to 5 when no branch matches.
-        int itra = 5;
+        int lanecount = 5;
         if (gamemanager.Instance.keytype == gamemanager.KeyType.FiveKeys)
         {
-            itra = 6;
+            lanecount = 6;
         }
         else if (gamemanager.Instance.keytype == gamemanager.KeyType.FiveKeys_Auto)
         {
-            itra = 5;
+            lanecount = 5;
         }
         else if (gamemanager.Instance.keytype == gamemanager.KeyType.SevenKeys)
         {
-            itra = 8;
+            lanecount = 8;
         }
         else if (gamemanager.Instance.keytype == gamemanager.KeyType.SevenKeys_Auto)
         {
-            itra = 7;
+            lanecount = 7;
         }
         int alivecount = 0;
         int curch;
@@ -1421,7 +1420,7 @@ public class bmsloader
         {
             return false;
         }
-        for (curch = 11; curch < 11 + itra; curch++)
+        for (curch = 11; curch < 11 + lanecount; curch++)
         {
             int channelindex = getchannelindex(curch);
             if (channelindex > -1)
